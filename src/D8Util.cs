@@ -1,0 +1,145 @@
+using System;
+using System.Text;
+
+namespace Elvator.Util.Card
+{
+    /// <summary>
+    /// D8机读卡库
+    /// </summary>
+    public static class D8Util
+    {
+        static int Connect()
+        {
+            var icdev = D8Class.rf_init(0, 115200);
+            // Only a positive handle counts as a connected reader. Zero or negative throws.
+            if (icdev > 0)
+            {
+                byte[] _Text = new byte[30];
+                D8Class.rf_get_status(icdev, _Text);
+                Encoding.Default.GetString(_Text);
+            }
+            else
+            {
+                throw new Exception("读卡器连接失败！");
+            }
+            return icdev;
+        }
+
+        static void Disconnect(int icdev)
+        {
+            var status = D8Class.rf_exit(icdev);
+            if (status != 0)
+            {
+                throw new Exception("断开连接失败！");
+            }
+        }
+        /// <summary>
+        ///  D8机读卡
+        /// </summary>
+        /// <param name="sector">扇区</param>
+        /// <param name="piece">块</param>
+        /// <param name="password">密码</param>
+        /// <returns></returns>
+        public static string Read(int sector, int piece, string password)
+        {
+            var icdev = Connect();
+            byte[] _sn = new byte[5];
+            //寻卡
+            var st = D8Class.rf_card(icdev, 0, _sn);
+            // Every failure after Connect calls Disconnect before throwing so the reader handle is
+            // released. If that Disconnect fails, its own message is thrown instead.
+            if (st != 0)
+            {
+                Disconnect(icdev);
+                throw new Exception("读卡失败,请重新放置");
+            }
+            byte[] hexSn = new byte[8];
+            D8Class.hex_a(_sn, hexSn, 4);
+            //密码校验
+            if (password != null)
+            {
+                var ptr = Encoding.Default.GetBytes(password);
+                //验证密码
+                st = D8Class.rf_authentication_key(icdev, 0, sector, ptr);
+            }
+            else
+            {
+                //验证密码
+                st = D8Class.rf_authentication(icdev, 0, sector);
+            }
+            if (st != 0)
+            {
+                Disconnect(icdev);
+                throw new Exception("密码验证失败");
+            }
+            // The whole 32-byte buffer is decoded, so any bytes the reader leaves at zero come
+            // back as '\0' characters in the returned string.
+            var ndata = new byte[32];
+            // The block address is sector * 4 + piece, so sector 2, piece 1 gives block 9. Piece
+            // is expected to be 0 to 3.
+            st = D8Class.rf_read(icdev, sector * 4 + piece, ndata);
+            if (st != 0)
+            {
+                Disconnect(icdev);
+                throw new Exception("数据读取失败");
+            }
+            var rdata = Encoding.Default.GetString(ndata);
+            // Halt, beep and disconnect run only after a successful transfer, so the beep marks
+            // success.
+            D8Class.rf_halt(icdev);
+
+            D8Class.rf_beep(icdev, 50);
+            Disconnect(icdev);
+            return rdata;
+        }
+        /// <summary>
+        ///  D8机写卡
+        /// </summary>
+        /// <param name="sector">扇区</param>
+        /// <param name="password">密码</param>
+        /// <returns></returns>
+        public static void Write(int sector, int piece, string password, string data)
+        {
+            var icdev = Connect();
+            byte[] _sn = new byte[5];
+            //寻卡
+            var st = D8Class.rf_card(icdev, 0, _sn);
+            if (st != 0)
+            {
+                Disconnect(icdev);
+                throw new Exception("读卡失败,请重新放置");
+            }
+            //密码校验
+            if (password != null)
+            {
+                var ptr = Encoding.Default.GetBytes(password);
+                //验证密码
+                st = D8Class.rf_authentication_key(icdev, 0, sector, ptr);
+            }
+            else
+            {
+                //验证密码
+                st = D8Class.rf_authentication(icdev, 0, sector);
+            }
+            if (st != 0)
+            {
+                Disconnect(icdev);
+                throw new Exception("密码验证失败");
+            }
+            var ndata = new byte[16];
+            // The bytes passed to rf_write are exactly the encoded data. Nothing pads or truncates
+            // them to a block length here.
+            ndata = Encoding.Default.GetBytes(data);
+            st = D8Class.rf_write(icdev, sector * 4 + piece, ndata);
+            if (st != 0)
+            {
+                Disconnect(icdev);
+                throw new Exception("数据写入失败");
+            }
+            D8Class.rf_halt(icdev);
+
+            D8Class.rf_beep(icdev, 50);
+            Disconnect(icdev);
+        }
+    }
+}
