@@ -1,8 +1,42 @@
 using System;
 using System.Text;
+using System.Runtime.InteropServices;
 
 namespace Elvator.Util.Card
 {
+    /// <summary>
+    /// D8设备类
+    /// </summary>
+    public class D8Class
+    {
+        /// <summary>
+        /// StdCall declarations of rfapi.dll for D8Util. The handle returned by rf_init is kept in
+        /// an int, and calls that D8Util checks treat a return of 0 as success.
+        /// </summary>
+        [DllImport("rfapi.dll", CallingConvention = CallingConvention.StdCall)]
+        public static extern int rf_init(short port, int baud);
+        [DllImport("rfapi.dll", CallingConvention = CallingConvention.StdCall)]
+        public static extern short rf_exit(int icdev);
+        [DllImport("rfapi.dll", CallingConvention = CallingConvention.StdCall)]
+        public static extern short rf_get_status(int icdev, [MarshalAs(UnmanagedType.LPArray)]byte[] _Status);
+        [DllImport("rfapi.dll", CallingConvention = CallingConvention.StdCall)]
+        public static extern short rf_card(int icdev, Byte _Mode, [MarshalAs(UnmanagedType.LPArray)]byte[] _Snr);
+        [DllImport("rfapi.dll", CallingConvention = CallingConvention.StdCall)]
+        public static extern short hex_a([MarshalAs(UnmanagedType.LPArray)]byte[] hex, [MarshalAs(UnmanagedType.LPArray)]byte[] a, byte length);
+        [DllImport("rfapi.dll", CallingConvention = CallingConvention.StdCall)]
+        public static extern short rf_authentication(int icdev, Byte _Mode, int _SecNr);
+        [DllImport("rfapi.dll", CallingConvention = CallingConvention.StdCall)]
+        public static extern short rf_authentication_key(int icdev, Byte _Mode, int _SecNr, [MarshalAs(UnmanagedType.LPArray)]byte[] _Key);
+        [DllImport("rfapi.dll", CallingConvention = CallingConvention.StdCall)]
+        public static extern short rf_read(int icdev, int _Adr, [MarshalAs(UnmanagedType.LPArray)]byte[] _Data);
+        [DllImport("rfapi.dll", CallingConvention = CallingConvention.StdCall)]
+        public static extern short rf_write(int icdev, int _Adr, [MarshalAs(UnmanagedType.LPArray)]byte[] _Data);
+        [DllImport("rfapi.dll", CallingConvention = CallingConvention.StdCall)]
+        public static extern short rf_halt(int icdev);
+        [DllImport("rfapi.dll", CallingConvention = CallingConvention.StdCall)]
+        public static extern short rf_beep(int icdev, ushort _Msec);
+    }
+
     /// <summary>
     /// D8机读卡库
     /// </summary>

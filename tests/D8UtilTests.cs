@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using System.Linq;
+using Elvator.Util.Card;
+using Xunit;
+
+namespace Elvator.Util.Card.Tests
+{
+    /// <summary>
+    /// D8Util on the rfapi stand-in, whose card is the file named by RFAPI_CARD: here a Mifare 1K
+    /// image of 0xFF bytes, so every sector has the factory key.
+    /// </summary>
+    public class D8UtilTests : IDisposable
+    {
+        private readonly string card = Path.GetTempFileName();
+
+        public D8UtilTests()
+        {
+            File.WriteAllBytes(card, Enumerable.Repeat((byte)0xFF, 1024).ToArray());
+            Environment.SetEnvironmentVariable("RFAPI_CARD", card);
+        }
+
+        public void Dispose()
+        {
+            File.Delete(card);
+        }
+
+        [Fact]
+        public void WriteThenReadBackWithFactoryKey()
+        {
+            D8Util.Write(1, 1, null, "ABCDEFGHIJKLMNOP");
+            Assert.Equal("ABCDEFGHIJKLMNOP" + new string('\0', 16), D8Util.Read(1, 1, null));
+        }
+
+        [Fact]
+        public void PasswordMustBeKeyAOfSector()
+        {
+            D8Util.Write(2, 1, null, "ABCDEFGHIJKLMNOP");
+            D8Util.Write(2, 3, null, "123456ABCDEFGHIJ");
+            Assert.Equal("ABCDEFGHIJKLMNOP" + new string('\0', 16), D8Util.Read(2, 1, "123456"));
+            Assert.Equal("密码验证失败", Assert.Throws<Exception>(() => D8Util.Read(2, 1, "654321")).Message);
+            Assert.Equal("密码验证失败", Assert.Throws<Exception>(() => D8Util.Read(2, 1, null)).Message);
+        }
+
+        [Fact]
+        public void NoCardAsksToPlaceItAgain()
+        {
+            File.Delete(card);
+            var ex = Assert.Throws<Exception>(() => D8Util.Read(1, 1, null));
+            Assert.Equal("读卡失败,请重新放置", ex.Message);
+        }
+
+        [Fact]
+        public void PieceOutsideSectorFailsToRead()
+        {
+            var ex = Assert.Throws<Exception>(() => D8Util.Read(1, 4, null));
+            Assert.Equal("数据读取失败", ex.Message);
+        }
+    }
+}
