@@ -184,7 +184,7 @@ namespace Elvator.Util.Card
                 throw new Exception("插入IC会员卡(注意芯片朝小键盘)");
             }
 
-            StringBuilder stringBuilder = new StringBuilder();
+            StringBuilder stringBuilder = new StringBuilder(length);
             // The loop retries while nothing has been read. Each pass moves the start one byte
             // later and shortens the request by one. For offset 32 and length 8, an empty first
             // read retries at offset 33 with length 7, so the returned text can begin after the
@@ -199,9 +199,9 @@ namespace Elvator.Util.Card
                 }
                 offset++;
                 length--;
-                // The length is checked after every read, and running out of length is reported as
-                // a read failure. A length of 1 or less always ends here after the first read.
-                if (length <= 0)
+                // The length is checked after every read. Running out of length is reported as a
+                // read failure only when nothing was read.
+                if (length <= 0 && stringBuilder.ToString().Length == 0)
                 {
                     Disconnect();
                     throw new Exception("数据读取失败");

@@ -69,6 +69,14 @@ namespace Elvator.Util.Card.Tests
         }
 
         [Fact]
+        public void ReadsOneByteAndMoreThanSixteen()
+        {
+            MakeCard(0, "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmn", "FFFFFF");
+            Assert.Equal("A", D6Util.Read(0, 1));
+            Assert.Equal("ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmn", D6Util.Read(0, 40));
+        }
+
+        [Fact]
         public void ReadRetriesAtNextOffsetUntilLengthRunsOut()
         {
             MakeCard(32, "XY", "FFFFFF");
