@@ -161,9 +161,10 @@ namespace Elvator.Util.Card
                 throw new Exception("密码验证失败");
             }
             var ndata = new byte[16];
-            // The bytes passed to rf_write are exactly the encoded data. Nothing pads or truncates
-            // them to a block length here.
+            // Data shorter than a block is padded with zero bytes to 16, since rf_write writes a
+            // whole block. Longer data is passed as it is, and only its first 16 bytes are written.
             ndata = Encoding.Default.GetBytes(data);
+            if (ndata.Length < 16) Array.Resize(ref ndata, 16);
             st = D8Class.rf_write(icdev, sector * 4 + piece, ndata);
             if (st != 0)
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Elvator.Util.Card;
@@ -30,6 +31,34 @@ namespace Elvator.Util.Card.Tests
         {
             D8Util.Write(1, 1, null, "ABCDEFGHIJKLMNOP");
             Assert.Equal("ABCDEFGHIJKLMNOP" + new string('\0', 16), D8Util.Read(1, 1, null));
+        }
+
+        /// <summary>
+        /// Runs in new processes of the example: in this warmed-up one the memory after a short
+        /// array happens to be zero, so bytes written from past its end would not show.
+        /// </summary>
+        [Fact]
+        public void ShortDataIsPaddedWithZeros()
+        {
+            Example("d8-write 1 2 - hello");
+            Assert.Equal("hello" + new string('\0', 27) + Environment.NewLine, Example("d8-read 1 2 -"));
+        }
+
+        private static string Example(string arguments)
+        {
+            var start = new ProcessStartInfo("mono", "Example.exe " + arguments)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
+            };
+            using (var process = Process.Start(start))
+            {
+                var output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                Assert.Equal(0, process.ExitCode);
+                return output;
+            }
         }
 
         [Fact]
