@@ -106,8 +106,8 @@ namespace Elvator.Util.Card
                 Disconnect(icdev);
                 throw new Exception("密码验证失败");
             }
-            // The whole 32-byte buffer is decoded, so any bytes the reader leaves at zero come
-            // back as '\0' characters in the returned string.
+            // Only the 16 bytes of the block are decoded; zero bytes in the block come back as
+            // '\0' characters in the returned string.
             var ndata = new byte[32];
             // The block address is sector * 4 + piece, so sector 2, piece 1 gives block 9. Piece
             // is expected to be 0 to 3.
@@ -117,7 +117,7 @@ namespace Elvator.Util.Card
                 Disconnect(icdev);
                 throw new Exception("数据读取失败");
             }
-            var rdata = Encoding.Default.GetString(ndata);
+            var rdata = Encoding.Default.GetString(ndata, 0, 16);
             // Halt, beep and disconnect run only after a successful transfer, so the beep marks
             // success.
             D8Class.rf_halt(icdev);

@@ -30,7 +30,7 @@ namespace Elvator.Util.Card.Tests
         public void WriteThenReadBackWithFactoryKey()
         {
             D8Util.Write(1, 1, null, "ABCDEFGHIJKLMNOP");
-            Assert.Equal("ABCDEFGHIJKLMNOP" + new string('\0', 16), D8Util.Read(1, 1, null));
+            Assert.Equal("ABCDEFGHIJKLMNOP", D8Util.Read(1, 1, null));
         }
 
         /// <summary>
@@ -41,7 +41,7 @@ namespace Elvator.Util.Card.Tests
         public void ShortDataIsPaddedWithZeros()
         {
             Example("d8-write 1 2 - hello");
-            Assert.Equal("hello" + new string('\0', 27) + Environment.NewLine, Example("d8-read 1 2 -"));
+            Assert.Equal("hello" + new string('\0', 11) + Environment.NewLine, Example("d8-read 1 2 -"));
         }
 
         private static string Example(string arguments)
@@ -66,7 +66,7 @@ namespace Elvator.Util.Card.Tests
         {
             D8Util.Write(2, 1, null, "ABCDEFGHIJKLMNOP");
             D8Util.Write(2, 3, null, "123456ABCDEFGHIJ");
-            Assert.Equal("ABCDEFGHIJKLMNOP" + new string('\0', 16), D8Util.Read(2, 1, "123456"));
+            Assert.Equal("ABCDEFGHIJKLMNOP", D8Util.Read(2, 1, "123456"));
             Assert.Equal("密码验证失败", Assert.Throws<Exception>(() => D8Util.Read(2, 1, "654321")).Message);
             Assert.Equal("密码验证失败", Assert.Throws<Exception>(() => D8Util.Read(2, 1, null)).Message);
         }
