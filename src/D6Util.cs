@@ -136,14 +136,15 @@ namespace Elvator.Util.Card
         }
 
         /// <summary>
-        /// Powers the card down before closing the port. If power-down fails, this throws before
-        /// CloseCom runs, so the port stays open.
+        /// Powers the card down before closing the port. If power-down fails, the port is still
+        /// closed before this throws.
         /// </summary>
         private static void Disconnect()
         {
             int disconnect = D6Class.ICC_Power_Down();
             if (disconnect != 0)
             {
+                D6Class.CloseCom();
                 throw new Exception("断开连接失败！");
             }
             else
