@@ -92,9 +92,9 @@ namespace Elvator.Util.Card
             //密码校验
             if (password != null)
             {
-                var ptr = Encoding.Default.GetBytes(password);
+                var key = Encoding.Default.GetBytes(password);
                 //验证密码
-                st = D8Class.rf_authentication_key(icdev, 0, sector, ptr);
+                st = D8Class.rf_authentication_key(icdev, 0, sector, key);
             }
             else
             {
@@ -146,9 +146,9 @@ namespace Elvator.Util.Card
             //密码校验
             if (password != null)
             {
-                var ptr = Encoding.Default.GetBytes(password);
+                var key = Encoding.Default.GetBytes(password);
                 //验证密码
-                st = D8Class.rf_authentication_key(icdev, 0, sector, ptr);
+                st = D8Class.rf_authentication_key(icdev, 0, sector, key);
             }
             else
             {
