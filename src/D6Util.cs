@@ -264,7 +264,6 @@ namespace Elvator.Util.Card
             // The beep confirms a completed write before the card is powered down.
             D6Class.Buzz_Sound(50);
             Disconnect();
-            return;
         }
     }
 }

@@ -50,7 +50,6 @@ namespace Elvator.Util.Card
             {
                 byte[] _Text = new byte[30];
                 D8Class.rf_get_status(icdev, _Text);
-                Encoding.Default.GetString(_Text);
             }
             else
             {
@@ -160,10 +159,9 @@ namespace Elvator.Util.Card
                 Disconnect(icdev);
                 throw new Exception("密码验证失败");
             }
-            var ndata = new byte[16];
             // Data shorter than a block is padded with zero bytes to 16, since rf_write writes a
             // whole block. Longer data is passed as it is, and only its first 16 bytes are written.
-            ndata = Encoding.Default.GetBytes(data);
+            var ndata = Encoding.Default.GetBytes(data);
             if (ndata.Length < 16) Array.Resize(ref ndata, 16);
             st = D8Class.rf_write(icdev, sector * 4 + piece, ndata);
             if (st != 0)
