@@ -1,9 +1,6 @@
 using System;
 using System.Text;
 using System.Runtime.InteropServices;
-using System.Net.Sockets;
-using System.Security.Cryptography;
-using System.Windows.Forms;
 
 namespace Elvator.Util.Card
 {
