@@ -139,14 +139,10 @@ namespace Elvator.Util.Card
         private static void Disconnect()
         {
             int disconnect = D6Class.ICC_Power_Down();
+            D6Class.CloseCom();
             if (disconnect != 0)
             {
-                D6Class.CloseCom();
                 throw new Exception("断开连接失败！");
-            }
-            else
-            {
-                D6Class.CloseCom();
             }
         }
 
